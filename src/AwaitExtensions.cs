@@ -35,7 +35,7 @@ namespace Core.Async
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ICriticalNotifyCompletion GetAwaiter(
+        public static TaskAwaiter GetAwaiter(
             this AsyncOperation op)
         {
             // Enables "await op" directly; continuations resume on the awaiting context.
