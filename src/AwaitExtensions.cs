@@ -46,9 +46,9 @@ namespace Core.Async
         public static Task WaitOneAsync(this WaitHandle waitHandle)
         {
             var tcs = new TaskCompletionSource<bool>();
-            // Timeout -1 waits forever and executeOnlyOnce true fires the callback a single time.
+            // Timeout.Infinite waits forever and executeOnlyOnce true fires the callback a single time.
             var rwh = ThreadPool.RegisterWaitForSingleObject(waitHandle,
-                (v, al) => tcs.TrySetResult(true), null, -1, true);
+                (v, al) => tcs.TrySetResult(true), null, Timeout.Infinite, true);
             return tcs.Task.ContinueWith((antecedent) =>
             {
                 // Unregister releases the thread pool registration once the handle has signalled.
