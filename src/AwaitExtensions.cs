@@ -17,9 +17,9 @@ namespace Core.Async
         {
             var tcs = new TaskCompletionSource<bool>();
             // TrySetResult is used so a second completion signal cannot throw.
-            Action<AsyncOperation> i =(v) => { tcs.TrySetResult(true); };
+            Action<AsyncOperation> onCompleted = (v) => { tcs.TrySetResult(true); };
             //add complete listener
-            op.completed += i;
+            op.completed += onCompleted;
             // The listener is attached before isDone is read, so a completion between the two is
             // still seen.
             try
@@ -30,7 +30,7 @@ namespace Core.Async
             finally
             {
                 //remove complete listener
-                op.completed -= i;
+                op.completed -= onCompleted;
             }
         }
 
@@ -48,7 +48,7 @@ namespace Core.Async
             var tcs = new TaskCompletionSource<bool>();
             // Timeout.Infinite waits forever and executeOnlyOnce true fires the callback a single time.
             var rwh = ThreadPool.RegisterWaitForSingleObject(waitHandle,
-                (v, al) => tcs.TrySetResult(true), null, Timeout.Infinite, true);
+                (state, timedOut) => tcs.TrySetResult(true), null, Timeout.Infinite, true);
             return tcs.Task.ContinueWith((antecedent) =>
             {
                 // Unregister releases the thread pool registration once the handle has signalled.
